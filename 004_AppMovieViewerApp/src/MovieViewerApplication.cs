@@ -1,0 +1,66 @@
+using System;
+using System.Windows.Forms;
+using B3.AppKit;
+using B3.CoreKit;
+using B3.InstallMovieViewerKit;
+using B3.CheckForUpdatesKit;
+
+namespace App.MovieViewerApp
+{
+    public class MovieViewerApplication : B3.AppKit.Application
+    {
+        //-----------------------------------------------------------------------
+        public override String RegistryRoot
+        {
+            get { return "Movie Viewer"; }
+        }
+        //-----------------------------------------------------------------------
+        public override String Title
+        {
+            get { return "TorbeTra Movie Viewer V4"; }
+        }
+        //-----------------------------------------------------------------------
+        public override String AboutImageFile
+        {
+            get { return "resources:Images/About.bmp"; }
+        }
+        //-----------------------------------------------------------------------
+        public override String SplashImageFile
+        {
+            get { return "resources:Images/About.bmp"; }
+        }
+        //-----------------------------------------------------------------------
+        public override ReleaseStatus ReleaseStatus
+        {
+            get { return ReleaseStatus.Released; }
+        }
+        //-----------------------------------------------------------------------
+        public MovieViewerApplication()
+        {
+            base.RunSplash = true;
+        }
+        //-----------------------------------------------------------------------
+        protected override void RegisterFileExtensions()
+        {
+            MovieViewerFileExtensions.Install();
+        }
+        //-----------------------------------------------------------------------
+        protected override void InitShared()
+        {
+            base.InitShared();
+
+            CheckForUpdatesController = new CheckForUpdatesController(RegistryRoot);
+            UserForumsUrl = new Url("http://forums.madcapsoftware.com");
+        }
+        //-----------------------------------------------------------------------
+        [STAThread]
+        static void Main()
+        {
+            new MovieViewerApplication().StartUpShared();
+
+            Editor e = new MovieViewerMdiEditor();
+            B3.AppKit.Application.Shared.RunEditor(e);
+        }
+        //-----------------------------------------------------------------------
+    }
+}
