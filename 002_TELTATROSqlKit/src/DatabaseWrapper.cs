@@ -76,7 +76,7 @@ namespace TELTATRO.SqlKit
 			IList<SqlServerSystemInfo>	serverList = SqlHelpers.GetSqlServerLocalInstances();
 			if(serverList.Count < 1)
 			{
-				throw new ApplicationException(S.Get(2, "No SQL Express instances were found on this computer."));
+				throw new ApplicationException(Localizer.Get(2, "No SQL Express instances were found on this computer."));
 			}
 			mServerName = serverList[0].ServerName;
 			mTransaction = null;
@@ -359,7 +359,7 @@ namespace TELTATRO.SqlKit
 		public bool CheckTableExists(string tableName)
 		{				
 			if (!IsOpen)
-				throw new SqlKitException(S.Get(9, "Not connected"));
+				throw new SqlKitException(Localizer.Get(9, "Not connected"));
 
 			bool result = false;
 			using(DbCommand cmd = CreateCommand())
@@ -471,14 +471,15 @@ namespace TELTATRO.SqlKit
 		public static DatabaseWrapper Attach(String dbName, IUrl mdf)
 		{
 			if (!mdf.IsLocalFile)
-				throw new ArgumentOutOfRangeException(S.Get(4, "Attempt to attach non-local file {0} failed."), mdf.ToFileSystemPath());
+				throw new ArgumentOutOfRangeException(Localizer.Get(4, "Attempt to attach non-local file {0} failed."), mdf.ToFileSystemPath());
 
 			IList<SqlServerSystemInfo>	servers =  SqlHelpers.GetSqlServerLocalInstances();
 			if (servers.Count < 1)
-				throw new ApplicationException(S.Get(3, "No instances of SQL Server could be found for attaching the database"));
+				throw new ApplicationException(Localizer.Get(3, "No instances of SQL Server could be found for attaching the database"));
 			SqlServerSystemInfo ss = servers[0];
 			ServerRawSqlWrapper server = new ServerRawSqlWrapper(ss.ServerName);
-			StringList dblist = server.GetDatabaseList();
+			server.Connect();
+			IList<string> dblist = server.GetDatabaseList();
 			
 			if (!dblist.Contains(dbName))
 			{
@@ -826,7 +827,7 @@ namespace TELTATRO.SqlKit
 			if (Connection == null)
 				return null;
 			if (Transaction != null)
-				throw new ApplicationException(S.Get(1, "Attempt to begin a second transaction."));
+				throw new ApplicationException(Localizer.Get(1, "Attempt to begin a second transaction."));
 
 			Transaction = Connection.BeginTransaction();
 			return Transaction;

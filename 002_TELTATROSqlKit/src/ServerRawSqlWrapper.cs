@@ -153,7 +153,7 @@ GO
         /// <returns>The number of rows returned/affected by the operation</returns>
         public int ExecuteSqlNonQuery(string sqlStatement) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             Regex regex = new Regex(@"(?<=\b)GO\b", RegexOptions.Compiled);
@@ -183,7 +183,7 @@ GO
         /// <param name="sqlStatement">The query to run, which should return a single row with a single column.</param>
         public object ExecuteSqlScalar(string sqlStatement) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             string statementText = sqlStatement.Replace("GO\r\n", null);
@@ -202,7 +202,7 @@ GO
         /// <param name="folder">Folder for data files.</param>
         public void CreateDatabase(string databaseName, IUrl folder) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             if(folder == null) {
@@ -265,7 +265,7 @@ WHERE     (database_id = 1) AND (file_id = 1)
         /// <returns>True if the database exists, false otherwise.</returns>
         public bool CheckDatabaseExists(string name) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             bool exists = false;
@@ -288,7 +288,7 @@ WHERE     (database_id = 1) AND (file_id = 1)
         /// <returns>True if the table exists, false otherwise.</returns>
         public bool CheckTableExists(string databaseName, string name) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             bool tableExists = false;
@@ -322,7 +322,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// </summary>
         public void AcquireLogin(string login) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             if(!CheckLoginExists(login)) {
@@ -336,7 +336,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// <param name="login"></param>
         public void CreateLogin(string login) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             string script = String.Format(smCreateLoginScript, EscapeIdentifier(login));
@@ -345,7 +345,7 @@ WHERE     (name = @name) AND (xtype = 'U')
 
         public bool CheckLoginExists(string login) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             string script = String.Format(smCheckLoginExistsScript, EscapeLiteral(login));
@@ -362,7 +362,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// <param name="username">Username.</param>
         public void AcquireUser(string databaseName, string username) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             if(!CheckUserExists(databaseName, username)) {
@@ -377,7 +377,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// <param name="username">Username.</param>
         public bool CheckUserExists(string databaseName, string username) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             string script = String.Format(smCheckUserExistsScript, EscapeIdentifier(databaseName), EscapeLiteral(username));
@@ -394,7 +394,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// <param name="username">Username.</param>
         public void CreateUser(string databaseName, string username) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             string script = String.Format(smCreateUserScript, EscapeIdentifier(databaseName), EscapeIdentifier(username));
@@ -409,7 +409,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// <param name="roleName">The role name.</param>
         public void AddUserToRole(string databaseName, string username, string roleName) {
             if(mConnection == null) {
-                throw new SqlKitException(S._("Not connected"));
+                throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
             string script = String.Format(smAddUserToRoleScript, EscapeIdentifier(databaseName), EscapeLiteral(username), EscapeLiteral(roleName));
@@ -538,7 +538,7 @@ WHERE     (name = @name) AND (xtype = 'U')
             }
             // The network enumeration may miss local installs,
             // so the local registry is checked for installed instances as well.
-            using(RegistryKey keyIns = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server")) {
+            using(RegistryKey keyIns = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server")) {
                 if(keyIns != null) {
                     string[] instances = (string[])keyIns.GetValue("InstalledInstances");
                     if((instances != null) && (instances.Length > 0)) {
@@ -658,7 +658,7 @@ WHERE     (name = @name) AND (xtype = 'U')
                 bool enabled = false;
 
                 if(mConnection == null) {
-                    throw new SqlKitException(S._("Not connected"));
+                    throw new SqlKitException(Localizer.Get(9, "Not connected"));
                 }
 
                 using(SqlCommand cmd = mConnection.CreateCommand()) {
@@ -679,7 +679,7 @@ WHERE     (name = @name) AND (xtype = 'U')
                 return enabled;
             } set {
                 if(mConnection == null) {
-                    throw new SqlKitException(S._("Not connected"));
+                    throw new SqlKitException(Localizer.Get(9, "Not connected"));
                 }
 
                 using(SqlCommand cmd = mConnection.CreateCommand()) {

@@ -1,13 +1,13 @@
 using System;
 using System.Windows.Forms;
-using B3.AppKit;
-using B3.CoreKit;
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
 using B3.InstallMovieViewerKit;
 using B3.CheckForUpdatesKit;
 
 namespace App.MovieViewerApp
 {
-    public class MovieViewerApplication : B3.AppKit.Application
+    public class MovieViewerApplication : TELTATRO.AppKit.Application
     {
         //-----------------------------------------------------------------------
         public override String RegistryRoot
@@ -59,7 +59,7 @@ namespace App.MovieViewerApp
             new MovieViewerApplication().StartUpShared();
 
             Editor e = new MovieViewerMdiEditor();
-            B3.AppKit.Application.Shared.RunEditor(e);
+            TELTATRO.AppKit.Application.Shared.RunEditor(e);
         }
         //-----------------------------------------------------------------------
     }

@@ -1,11 +1,11 @@
 using System;
-using B3.AppKit;
-using B3.CoreKit;
+using TELTATRO.AppKit;
+using TELTATRO.CoreKit;
 using B3.HelpViewerKit;
 using B3.MoviePlayerKit;
 using B3.MovieViewerKit;
 using System.Windows.Forms;
-using CommandContext = B3.AppKit.CommandContext;
+using CommandContext = TELTATRO.AppKit.CommandContext;
 
 namespace App.MovieViewerApp
 {

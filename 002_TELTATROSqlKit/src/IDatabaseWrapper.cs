@@ -1,0 +1,9 @@
+namespace TELTATRO.SqlKit
+{
+	/// <summary>
+	/// A connection to one database.
+	/// </summary>
+	public interface IDatabaseWrapper
+	{
+	}
+}
