@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 
 namespace TELTATRO.CoreKit
 {
@@ -41,8 +40,7 @@ namespace TELTATRO.CoreKit
 		{
 			if (address.StartsWith(ResourcesScheme, StringComparison.OrdinalIgnoreCase))
 			{
-				string exe = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
-				address = Path.Combine(Path.Combine(Path.GetDirectoryName(exe), "Resources"), address.Substring(ResourcesScheme.Length));
+				address = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources"), address.Substring(ResourcesScheme.Length));
 			}
 			else if (address.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
 			{

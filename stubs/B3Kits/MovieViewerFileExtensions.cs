@@ -1,6 +1,7 @@
 // Stand-in for the file-type installer kit: it records in the current user's registry that the
 // Movie Viewer's file types open with the running program.
-using System.Reflection;
+using System;
+using System.IO;
 using Microsoft.Win32;
 
 namespace B3.InstallMovieViewerKit
@@ -11,7 +12,7 @@ namespace B3.InstallMovieViewerKit
 
 		public static void Install()
 		{
-			string exe = Assembly.GetEntryAssembly().Location;
+			string exe = Path.GetFullPath(Environment.GetCommandLineArgs()[0]);
 			using (RegistryKey command = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + ProgId + @"\shell\open\command"))
 			{
 				command.SetValue("", "\"" + exe + "\" \"%1\"");
