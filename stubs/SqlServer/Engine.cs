@@ -180,6 +180,7 @@ INSERT INTO configurations SELECT 'user instances enabled', 0, 1, 1, 1 WHERE NOT
 			{
 				if (reader.FieldCount == 0)
 				{
+					reader.Close();
 					result.Count = reader.RecordsAffected;
 					return result;
 				}

@@ -235,23 +235,24 @@ namespace SqlServerStandIn
 			byte done = rpc ? (byte)0xFF : (byte)0xFD;
 			try
 			{
-				foreach (Engine.Result result in mEngine.Execute(sql, parameters))
+				List<Engine.Result> results = mEngine.Execute(sql, parameters);
+				if (results.Count == 0)
+					results.Add(new Engine.Result());
+				for (int i = 0; i < results.Count; i++)
 				{
+					Engine.Result result = results[i];
 					if (result.NewDatabase != null)
 						EnvChange(w, 1, result.NewDatabase, result.OldDatabase);
 					if (result.Columns != null)
 						TdsValue.WriteResult(w, result);
-					Done(w, done, (ushort)(DoneMore | (result.Count >= 0 ? DoneCount : 0)), Math.Max(0, result.Count));
+					bool more = rpc || i < results.Count - 1;
+					Done(w, done, (ushort)((more ? DoneMore : 0) | (result.Count >= 0 ? DoneCount : 0)), Math.Max(0, result.Count), result.Columns != null);
 				}
 				if (rpc)
 				{
 					w.Write((byte)0x79);
 					w.Write(0);
 					Done(w, 0xFE, 0, 0);
-				}
-				else
-				{
-					Done(w, 0xFD, 0, 0);
 				}
 			}
 			catch (SqlError e)
@@ -283,11 +284,14 @@ namespace SqlServerStandIn
 
 		#region Tokens
 
-		static void Done(BinaryWriter w, byte token, ushort status, long count)
+		/// <summary>
+		/// The end of a statement; the client counts the rows of one that is no SELECT as affected.
+		/// </summary>
+		static void Done(BinaryWriter w, byte token, ushort status, long count, bool select = false)
 		{
 			w.Write(token);
 			w.Write(status);
-			w.Write((ushort)0xC1);
+			w.Write((ushort)(select ? 0xC1 : 0));
 			w.Write(count);
 		}
 
