@@ -40,8 +40,8 @@ internal static class Ui
 	}
 
 	/// <summary>
-	/// Once a visible window matching the test shows, acts on it from the message loop, inside
-	/// whatever modal loop runs.
+	/// Once a window matching the test shows and takes input (no message box over it), acts on it
+	/// from the message loop, inside whatever modal loop runs.
 	/// </summary>
 	public static void WhenShown(Func<Form, bool> match, Action<Form> act)
 	{
@@ -49,7 +49,7 @@ internal static class Ui
 		timer.Interval = 100;
 		timer.Tick += delegate
 		{
-			Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+			Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Enabled && match(f));
 			if (form == null)
 				return;
 			timer.Dispose();
@@ -69,6 +69,7 @@ internal static class Ui
 	public static List<string> Messages(Action action)
 	{
 		List<string> texts = new List<string>();
+		HashSet<Form> seen = new HashSet<Form>();
 		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 		timer.Interval = 100;
 		timer.Tick += delegate
@@ -77,7 +78,8 @@ internal static class Ui
 			{
 				if (f.GetType().Name != "MessageBoxForm")
 					continue;
-				texts.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+				if (seen.Add(f))
+					texts.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
 				f.Close();
 			}
 		};

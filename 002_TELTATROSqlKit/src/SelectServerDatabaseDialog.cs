@@ -139,8 +139,17 @@ namespace TELTATRO.SqlKit
 
         protected override void OnDialogVisible(EventArgs e)
         {
-            List<SqlServerInfo> serverList = ServerRawSqlWrapper.GetAllSqlServers();
-            
+            List<SqlServerInfo> serverList = new List<SqlServerInfo>();
+            try
+            {
+                serverList = ServerRawSqlWrapper.GetAllSqlServers();
+            }
+            catch (NotImplementedException ex)
+            {
+                // Mono's SqlDataSourceEnumerator is not implemented: a server can still be typed.
+                UA.ReportException(Localizer.Get(16, "The list of SQL Servers is not available: ") + ex.Message);
+            }
+
             foreach (SqlServerInfo si in serverList)
             {
                 AddList(mServers, si, si.ServerName);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Windows.Forms;
 using TELTATRO.CoreKit;
 using TELTATRO.SqlKit;
 
@@ -9,7 +10,8 @@ namespace SqlKitExample
 {
 	/// <summary>
 	/// Creates a database in a folder, fills a table through DatabaseWrapper, prints it as XML,
-	/// backs it up and lists the server's databases.
+	/// backs it up and lists the server's databases. Without a server the user picks one, and one
+	/// of its databases, first; .\SQLEXPRESS when the choice is cancelled.
 	/// Usage: SqlKitExample.exe folder [server]
 	/// </summary>
 	static class Program
@@ -18,7 +20,7 @@ namespace SqlKitExample
 		static void Main(string[] args)
 		{
 			string folder = Path.GetFullPath(args[0]);
-			string server = args.Length > 1 ? args[1] : @".\SQLEXPRESS";
+			string server = args.Length > 1 ? args[1] : PickServer();
 			string name = "Example" + DateTime.Now.ToString("yyyyMMddHHmmss");
 
 			using (ServerRawSqlWrapper wrapper = new ServerRawSqlWrapper(server))
@@ -52,6 +54,18 @@ namespace SqlKitExample
 			{
 				wrapper.Connect();
 				Console.WriteLine("Databases on {0}: {1}", server, String.Join(", ", wrapper.GetDatabaseList()));
+			}
+		}
+
+		static string PickServer()
+		{
+			using (SelectServerDatabaseDialog dialog = new SelectServerDatabaseDialog())
+			{
+				dialog.NoteText = "Pick the SQL Server to create the example database on, and one of its databases.";
+				if (dialog.Run(null) != DialogResult.OK)
+					return @".\SQLEXPRESS";
+				Console.WriteLine("Picked database {0} on {1}", dialog.Database, dialog.ServerName);
+				return dialog.ServerName;
 			}
 		}
 	}
