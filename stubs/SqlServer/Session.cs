@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 
@@ -24,7 +25,6 @@ namespace SqlServerStandIn
 	{
 		const byte SqlBatch = 1, Rpc = 3, Reply = 4, Attention = 6, TransactionManager = 14, Login7 = 16, Sspi = 17, PreLogin = 18;
 		const ushort DoneMore = 1, DoneError = 2, DoneCount = 0x10, DoneAttention = 0x20;
-		static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
 		readonly TcpClient mClient;
 		readonly NetworkStream mStream;
@@ -181,12 +181,7 @@ namespace SqlServerStandIn
 			}
 			EnvChange(w, 1, mEngine.Database, "master");
 			EnvChange(w, 4, mPacketSize.ToString(), "4096");
-			w.Write((byte)0xE3);
-			w.Write((ushort)(3 + Collation.Length));
-			w.Write((byte)7);
-			w.Write((byte)Collation.Length);
-			w.Write(Collation);
-			w.Write((byte)0);
+			EnvChange(w, 7, TdsValue.Collation, new byte[0]);
 			byte[] name = Encoding.Unicode.GetBytes("Microsoft SQL Server");
 			w.Write((byte)0xAD);
 			w.Write((ushort)(1 + 4 + 1 + name.Length + 4));
@@ -227,7 +222,8 @@ namespace SqlServerStandIn
 				p += 2 * length + 1;
 				parameters.Add(new KeyValuePair<string, object>(name, TdsValue.Read(m, ref p)));
 			}
-			Execute((string)parameters[0].Value, parameters.GetRange(2 > parameters.Count ? parameters.Count : 2, Math.Max(0, parameters.Count - 2)), w, true);
+			// sp_executesql: the statement, the parameters' declarations, then the parameters
+			Execute((string)parameters[0].Value, parameters.Skip(2).ToList(), w, true);
 		}
 
 		void Execute(string sql, List<KeyValuePair<string, object>> parameters, BinaryWriter w, bool rpc)

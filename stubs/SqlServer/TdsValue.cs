@@ -9,7 +9,7 @@ namespace SqlServerStandIn
 	static class TdsValue
 	{
 		static readonly DateTime Epoch = new DateTime(1900, 1, 1);
-		static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+		public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
 		/// <summary>
 		/// One RPC parameter: its TYPE_INFO, then its value.
