@@ -34,6 +34,15 @@ public class SqlServerTests
 		return name;
 	}
 
+	static string NewDatabase()
+	{
+		using (ServerRawSqlWrapper server = Connect())
+		{
+			string folder;
+			return CreateDatabase(server, out folder);
+		}
+	}
+
 	static ServerRawSqlWrapper Connect()
 	{
 		ServerRawSqlWrapper server = new ServerRawSqlWrapper(Server);
@@ -174,12 +183,7 @@ public class SqlServerTests
 	[Fact]
 	public void DatabaseWrapperInsertsReadsAsXmlAndClearsATable()
 	{
-		string name;
-		using (ServerRawSqlWrapper server = Connect())
-		{
-			string folder;
-			name = CreateDatabase(server, out folder);
-		}
+		string name = NewDatabase();
 		using (IdentityWrapper db = new IdentityWrapper(Server, name))
 		{
 			Assert.True(db.ConnectIfNeeded());
@@ -209,12 +213,7 @@ public class SqlServerTests
 	[Fact]
 	public void DatabaseWrapperCommitsAndRollsBackTransactions()
 	{
-		string name;
-		using (ServerRawSqlWrapper server = Connect())
-		{
-			string folder;
-			name = CreateDatabase(server, out folder);
-		}
+		string name = NewDatabase();
 		using (DatabaseWrapper db = new DatabaseWrapper(Server, name, "sa", "secret"))
 		{
 			db.Connect();
@@ -254,12 +253,7 @@ public class SqlServerTests
 	[Fact]
 	public void HelpersSelectInsertUpdateAndDelete()
 	{
-		string name;
-		using (ServerRawSqlWrapper server = Connect())
-		{
-			string folder;
-			name = CreateDatabase(server, out folder);
-		}
+		string name = NewDatabase();
 		SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
 		builder.DataSource = Server;
 		builder.InitialCatalog = name;
