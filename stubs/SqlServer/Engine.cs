@@ -102,9 +102,7 @@ INSERT INTO configurations SELECT 'user instances enabled', 0, 1, 1, 1 WHERE NOT
 
 		void Use(string name)
 		{
-			string[] found = Lookup(name);
-			if (found == null)
-				throw new SqlError(911, String.Format("Database '{0}' does not exist. Make sure that the name is entered correctly.", name));
+			string[] found = Require(name);
 			Connect(found[1]);
 			Database = found[0];
 			if (!IsMaster(Database))

@@ -71,7 +71,8 @@ namespace SqlServerStandIn
 					Login(message, w);
 					break;
 				case SqlBatch:
-					Execute(Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message)), new List<KeyValuePair<string, object>>(), w, false);
+					int text = SkipHeaders(message);
+					Execute(Encoding.Unicode.GetString(message, text, message.Length - text), new List<KeyValuePair<string, object>>(), w, false);
 					break;
 				case Rpc:
 					ExecuteRpc(message, w);
