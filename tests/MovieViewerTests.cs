@@ -106,13 +106,15 @@ public class MovieViewerTests
 		Directory.CreateDirectory(Path.Combine(root, "a.test"));
 		Directory.CreateDirectory(Path.Combine(root, "other"));
 		File.WriteAllText(Path.Combine(root, "a.test", "one.mcmv"), "1");
+		File.WriteAllText(Path.Combine(root, "a.test", "three.mcmovie"), "1");
+		File.WriteAllText(Path.Combine(root, "a.test", "four.mcmoviesys"), "1");
 		File.WriteAllText(Path.Combine(root, "a.test", "notes.txt"), "1");
 		File.WriteAllText(Path.Combine(root, "other", "two.mcmv"), "1");
 		using (MovieViewerMdiEditor editor = Start())
 		{
-			editor.TestFolders = new StringList { root };
+			editor.TestFolders = new StringList { root.Replace('/', '\\') };
 			Command(editor, "Tools", "Open Test Files").PerformClick();
-			Assert.Equal(new[] { "one.mcmv" }, editor.MdiChildren.Select(c => c.Text));
+			Assert.Equal(new[] { "four.mcmoviesys", "one.mcmv", "three.mcmovie" }, editor.MdiChildren.Select(c => c.Text).OrderBy(t => t));
 		}
 	}
 }

@@ -237,8 +237,9 @@ namespace TELTATRO.AppKit
 		{
 			if (TestFolders == null)
 				return;
-			foreach (string root in TestFolders)
+			foreach (string folderName in TestFolders)
 			{
+				string root = new Url(folderName).ToFileSystemPath();
 				if (!Directory.Exists(root))
 					continue;
 				foreach (string folder in Directory.GetDirectories(root, TestFolderPattern ?? "*", SearchOption.AllDirectories))
