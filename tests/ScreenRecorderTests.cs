@@ -19,7 +19,8 @@ public class ScreenRecorderTests
 		string file = Path.Combine(Ui.TempFolder(), "capture.wmv");
 		using (ScreenRecorder recorder = new ScreenRecorder())
 		{
-			recorder.RecordArea = new Rectangle(0, 0, 64, 48);
+			// Half of the area lies past the screen's right edge.
+			recorder.RecordArea = new Rectangle(SystemInformation.VirtualScreen.Right - 32, 0, 64, 48);
 			recorder.OutputFileName = file;
 			Assert.True(recorder.TryInit());
 			Assert.True(recorder.TryStart());
@@ -37,6 +38,11 @@ public class ScreenRecorderTests
 		byte[] data = File.ReadAllBytes(file);
 		Assert.Equal("WMES", Encoding.ASCII.GetString(data, 0, 4));
 		Assert.True(BitConverter.ToInt32(data, 20) > 0);
+		using (Bitmap frame = new Bitmap(new MemoryStream(data, 28, BitConverter.ToInt32(data, 24))))
+		{
+			Assert.Equal(new Size(64, 48), frame.Size);
+			Assert.Equal(Color.Black.ToArgb(), frame.GetPixel(63, 47).ToArgb());
+		}
 	}
 
 	[Fact]
@@ -102,9 +108,11 @@ public class ScreenRecorderTests
 			ToolStripItem start = Ui.Find(strip, "Start capturing video");
 			ToolStripButton pause = (ToolStripButton)Ui.Find(strip, "Pause");
 			Assert.False(pause.Enabled);
+			Assert.All(strip.Items.Cast<ToolStripItem>(), i => Assert.Equal(ToolStripItemPlacement.Main, i.Placement));
 
 			start.PerformClick();
 			Assert.Equal("Stop capturing video", start.Text);
+			Assert.All(strip.Items.Cast<ToolStripItem>(), i => Assert.Equal(ToolStripItemPlacement.Main, i.Placement));
 			pause.PerformClick();
 			Assert.True(pause.Checked);
 			pause.PerformClick();
@@ -188,8 +196,12 @@ public class ScreenRecorderTests
 			dialog.Url = new Url(file);
 			Ui.WhenShown<ResultDialog>(d =>
 			{
-				Ui.WhenShown(f => f.GetType().FullName.Contains("CommonDialog"), f => ((IButtonControl)f.AcceptButton).PerformClick());
-				((Button)Ui.Find(d, "Save to disk...")).PerformClick();
+				// Saved, then cancelled: the cancel keeps the remembered folder.
+				foreach (bool accept in new[] { true, false })
+				{
+					Ui.WhenShown(f => f.GetType().FullName.Contains("CommonDialog"), f => ((IButtonControl)(accept ? f.AcceptButton : f.CancelButton)).PerformClick());
+					((Button)Ui.Find(d, "Save to disk...")).PerformClick();
+				}
 				label = Ui.Find(d, "Saved to: " + saved).Text;
 				d.Close();
 			});

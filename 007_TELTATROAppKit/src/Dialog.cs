@@ -264,7 +264,10 @@ namespace TELTATRO.AppKit
 		{
 			if (String.IsNullOrEmpty(fileDialog.FileName))
 				return;
-			Registry.SharedMadCap.Set("FileDialogs/" + name + "/Folder", Path.GetDirectoryName(fileDialog.FileName));
+			// A bare name, as RestoreNamedFileDialog gave it and a cancel left it, keeps the folder.
+			string folder = Path.GetDirectoryName(fileDialog.FileName);
+			if (folder.Length > 0)
+				Registry.SharedMadCap.Set("FileDialogs/" + name + "/Folder", folder);
 			Registry.SharedMadCap.Set("FileDialogs/" + name + "/FileName", Path.GetFileName(fileDialog.FileName));
 		}
 

@@ -156,7 +156,11 @@ public unsafe struct IWMEncoder2
 			using (Graphics g = Graphics.FromImage(frame))
 			using (MemoryStream png = new MemoryStream())
 			{
-				g.CopyFromScreen(Area.Location, Point.Empty, Area.Size);
+				// Only the part on the screen can be copied; the rest stays black.
+				g.Clear(Color.Black);
+				Rectangle visible = Rectangle.Intersect(Area, System.Windows.Forms.SystemInformation.VirtualScreen);
+				if (!visible.IsEmpty)
+					g.CopyFromScreen(visible.Location, new Point(visible.X - Area.X, visible.Y - Area.Y), visible.Size);
 				frame.Save(png, ImageFormat.Png);
 				lock (Frames)
 					Frames.Add(png.ToArray());
