@@ -125,7 +125,6 @@ public class SqlDiscoveryTests
 		doc.Load(settings);
 		using (DatabaseWrapper db = new DatabaseWrapper(doc))
 		{
-			db.UserInstance = false;
 			db.Connect();
 			Assert.Equal(Path.Combine(folder, name + ".mdf"), db.Name);
 			Assert.True(db.CheckTableExists("Movies"));

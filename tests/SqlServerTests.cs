@@ -243,7 +243,6 @@ public class SqlServerTests
 		}
 		using (DatabaseWrapper db = new DatabaseWrapper(Server, new Url(mdf)))
 		{
-			db.UserInstance = false;
 			db.Connect();
 			Assert.Equal(mdf, db.Name);
 			Assert.True(db.CheckTableExists("Movies"));

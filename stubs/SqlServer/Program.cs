@@ -3,10 +3,13 @@
 // database is one SQLite file (Mono.Data.Sqlite): master.mdf in the data folder holds the catalog,
 // a user database lives at the .mdf path that creates or attaches it. It accepts any sign-in, SQL
 // or Windows (SPNEGO around NTLM: it answers the challenge and accepts). On start it registers the
-// instance in the registry as an installed SQL Server is seen.
+// instance in the registry as an installed SQL Server is seen. A login that asks for a user
+// instance is sent on to a named pipe (a Unix socket at a short temporary path) that serves the same
+// sessions.
 // Usage: mono SqlServer.exe <data folder> <port> [edition]
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -21,6 +24,7 @@ namespace SqlServerStandIn
 		public const string Version = "9.00.5000.00";
 		public static string DataFolder;
 		public static string Edition = "Express Edition";
+		public static string UserInstancePipe;
 		static int smPort;
 
 		static void Main(string[] args)
@@ -40,6 +44,9 @@ namespace SqlServerStandIn
 				UdpClient browser = new UdpClient(new IPEndPoint(address, 1434));
 				StartThread(delegate { Browse(browser); });
 			}
+			UserInstancePipe = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "tsql", "query");
+			Directory.CreateDirectory(Path.GetDirectoryName(UserInstancePipe));
+			StartThread(AcceptOnPipe);
 			Console.WriteLine("SQL Server stand-in: instance {0} on port {1}, data in {2}", Instance, smPort, DataFolder);
 			Thread.Sleep(Timeout.Infinite);
 		}
@@ -56,7 +63,17 @@ namespace SqlServerStandIn
 			while (true)
 			{
 				TcpClient client = listener.AcceptTcpClient();
-				StartThread(delegate { new Session(client).Run(); });
+				StartThread(delegate { new Session(client.GetStream()).Run(); });
+			}
+		}
+
+		static void AcceptOnPipe()
+		{
+			while (true)
+			{
+				NamedPipeServerStream pipe = new NamedPipeServerStream(UserInstancePipe, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+				pipe.WaitForConnection();
+				StartThread(delegate { new Session(pipe).Run(); });
 			}
 		}
 

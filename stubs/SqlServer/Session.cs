@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 
 namespace SqlServerStandIn
@@ -26,16 +25,17 @@ namespace SqlServerStandIn
 		const byte SqlBatch = 1, Rpc = 3, Reply = 4, Attention = 6, TransactionManager = 14, Login7 = 16, Sspi = 17, PreLogin = 18;
 		const ushort DoneMore = 1, DoneError = 2, DoneCount = 0x10, DoneAttention = 0x20;
 
-		readonly TcpClient mClient;
-		readonly NetworkStream mStream;
+		readonly Stream mStream;
 		readonly Engine mEngine = new Engine();
 		int mPacketSize = 4096;
 		long mTransaction;
 
-		public Session(TcpClient client)
+		/// <summary>
+		/// A connection over TCP or over the user instance's pipe.
+		/// </summary>
+		public Session(Stream stream)
 		{
-			mClient = client;
-			mStream = client.GetStream();
+			mStream = stream;
 		}
 
 		public void Run()
@@ -52,7 +52,7 @@ namespace SqlServerStandIn
 			finally
 			{
 				mEngine.Dispose();
-				mClient.Close();
+				mStream.Close();
 			}
 		}
 
@@ -183,6 +183,9 @@ namespace SqlServerStandIn
 			EnvChange(w, 1, mEngine.Database, "master");
 			EnvChange(w, 4, mPacketSize.ToString(), "4096");
 			EnvChange(w, 7, TdsValue.Collation, new byte[0]);
+			// fUserInstance: the client reconnects to the named pipe, which it maps to this path.
+			if ((m[27] & 0x04) != 0)
+				EnvChange(w, 0x13, @"\\.\pipe\" + Program.UserInstancePipe.Replace('/', '\\'), "");
 			byte[] name = Encoding.Unicode.GetBytes("Microsoft SQL Server");
 			w.Write((byte)0xAD);
 			w.Write((ushort)(1 + 4 + 1 + name.Length + 4));
