@@ -91,6 +91,11 @@ public class SqlDiscoveryTests
 			Assert.True(SqlHelpers.IsSqlServerAvailable());
 			Assert.False(SqlHelpers.IsSqlServerExpressAvailable());
 		}, "SQLEXPRESS", "Standard Edition");
+		WithInstalled(() =>
+		{
+			Assert.True(SqlHelpers.IsSqlServerExpressAvailable());
+			Assert.True(SqlHelpers.IsSqlServerAvailable());
+		}, "SQLEXPRESS", "Express Edition", "MSSQLSERVER", "Standard Edition");
 	}
 
 	[Fact]
@@ -153,6 +158,8 @@ public class SqlDiscoveryTests
 			});
 			Assert.Equal("MSSQL$SECOND", SelectSqlExpressDialog.StartSqlExpress(null).Value.SystemID);
 			Assert.Equal(new[] { @".\SQLEXPRESS", @".\SECOND" }, listed);
+			Ui.WhenShown<SelectSqlExpressDialog>(d => d.CancelButton.PerformClick());
+			Assert.Null(SelectSqlExpressDialog.StartSqlExpress(null));
 		}, "SQLEXPRESS", "Express Edition", "SECOND", "Express Edition", "THIRD", "Developer Edition");
 	}
 

@@ -9,7 +9,7 @@ public class SqlHelpersTests
 	[Fact]
 	public void ServerNameComesFromTheServiceName()
 	{
-		Assert.Equal(@".\MSSQLSERVER", SqlHelpers.GetServerNameFromSystemID("MSSQLSERVER"));
+		Assert.Equal(".", SqlHelpers.GetServerNameFromSystemID("MSSQLSERVER"));
 		Assert.Equal(@".\SQLEXPRESS", SqlHelpers.GetServerNameFromSystemID("MSSQL$SQLEXPRESS"));
 		Assert.Null(SqlHelpers.GetServerNameFromSystemID("SQLAgent$SQLEXPRESS"));
 	}

@@ -112,7 +112,7 @@ public class SqlServerTests
 			string folder;
 			string name = CreateDatabase(server, out folder);
 			string script = Path.Combine(folder, "script.sql");
-			File.WriteAllText(script, "USE [%%%DATABASE_NAME%%%]\r\nGO\r\nINSERT INTO Movies (Title) VALUES (N'Heat')\r\nINSERT INTO Movies (Title) VALUES (N'Ran')\r\nGO\r\n");
+			File.WriteAllText(script, "USE [%%%DATABASE_NAME%%%]\r\nGO\r\nINSERT INTO Movies (Title) VALUES (N'Heat')\r\ngo\r\nINSERT INTO Movies (Title) VALUES (N'Ran')\r\nGO\r\n");
 			server.ExecuteSqlNonQuery(new Url(script), name);
 			Assert.Equal(2, server.ExecuteSqlScalar("SELECT COUNT(*) FROM [" + name + "].dbo.Movies"));
 

@@ -115,7 +115,7 @@ namespace TELTATRO.SqlKit
 
 		~DatabaseWrapper()
 		{
-			Dispose(true);
+			Dispose(false);
 		}
 
 		public bool LoginSecure
@@ -417,7 +417,7 @@ namespace TELTATRO.SqlKit
 						map.ColumnMappings.Add(colname, colname);
 
 						DbParameter par = cadapter.InsertCommand.CreateParameter();
-						par.ParameterName	= "@" + colname;
+						par.ParameterName	= "@p" + colnames.IndexOf(colname);
 						par.SourceColumn	= colname;
 
 						cadapter.InsertCommand.Parameters.Add(par);
@@ -430,11 +430,11 @@ namespace TELTATRO.SqlKit
 						if (comma)
 						{
 							comma = false;
-							buffer.AppendFormat("@{0}", colname);
+							buffer.AppendFormat("@p{0}", colnames.IndexOf(colname));
 						}
 						else
 						{
-							buffer.AppendFormat(", @{0}", colname);
+							buffer.AppendFormat(", @p{0}", colnames.IndexOf(colname));
 						}
 					}
 					buffer.Append(")");
@@ -471,7 +471,7 @@ namespace TELTATRO.SqlKit
 		public static DatabaseWrapper Attach(String dbName, IUrl mdf)
 		{
 			if (!mdf.IsLocalFile)
-				throw new ArgumentOutOfRangeException(Localizer.Get(4, "Attempt to attach non-local file {0} failed."), mdf.ToFileSystemPath());
+				throw new ArgumentOutOfRangeException("mdf", String.Format(Localizer.Get(4, "Attempt to attach non-local file {0} failed."), mdf.ToFileSystemPath()));
 
 			IList<SqlServerSystemInfo>	servers =  SqlHelpers.GetSqlServerLocalInstances();
 			if (servers.Count < 1)
@@ -591,6 +591,8 @@ namespace TELTATRO.SqlKit
 
 		public DbConnection OpenConnection()
 		{
+			if (mConnection != null)
+				mConnection.Dispose();
 			mConnection = CreateConnection();
 			mConnection.Open();
 			return mConnection;
@@ -873,7 +875,7 @@ namespace TELTATRO.SqlKit
 		public bool IsDisposed { get { return mDisposed; } }
 		private void Dispose(bool   disposing)
 		{
-			if (mDisposed)
+			if (mDisposed || !disposing)
 				return;
 
 			mDisposed = true;

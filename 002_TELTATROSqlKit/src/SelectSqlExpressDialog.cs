@@ -59,7 +59,7 @@ namespace TELTATRO.SqlKit
 
         /// <summary>
         /// Returns null when there is no Express instance and the single instance when there is
-        /// one. With more than one, it returns whatever the dialog holds.
+        /// one. With more than one, it returns the instance chosen in the dialog, or null when it is cancelled.
         /// </summary>
         public static SqlServerSystemInfo? StartSqlExpress(Control refControl)
         {
@@ -84,10 +84,8 @@ namespace TELTATRO.SqlKit
             {
                 using (SelectSqlExpressDialog dlg = new SelectSqlExpressDialog())
                 {
-                    dlg.ShowDialog(refControl);
-                    // Read regardless of the dialog result. If OnValidateInput never ran, this is
-                    // the default value with null names.
-                    ssiFirst = dlg.SelectedSqlInfo;
+                    // Cancelled, there is no selection.
+                    ssiFirst = dlg.ShowDialog(refControl) == DialogResult.OK ? dlg.SelectedSqlInfo : (SqlServerSystemInfo?)null;
                 }
             }
 

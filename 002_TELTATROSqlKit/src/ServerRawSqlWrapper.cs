@@ -149,21 +149,26 @@ GO
         /// <summary>
         /// Executes a block of SQL in non-SELECT mode (see also: ExecuteSqlScalar)
         /// </summary>
-        /// <param name="sqlStatement">The multi-statement T-SQL script to run</param>
+        /// <param name="sqlStatement">The multi-statement T-SQL script to run, its batches separated by GO lines</param>
         /// <returns>The number of rows returned/affected by the operation</returns>
         public int ExecuteSqlNonQuery(string sqlStatement) {
             if(mConnection == null) {
                 throw new SqlKitException(Localizer.Get(9, "Not connected"));
             }
 
-            Regex regex = new Regex(@"(?<=\b)GO\b", RegexOptions.Compiled);
-            string statementText = regex.Replace(sqlStatement, String.Empty);
-
-            using(SqlCommand cmd = mConnection.CreateCommand()) {
-                cmd.CommandText = statementText;
-                int ret = cmd.ExecuteNonQuery();
-                return ret;
+            Regex regex = new Regex(@"^\s*GO\s*$", RegexOptions.Compiled | RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            int ret = -1;
+            foreach(string statementText in regex.Split(sqlStatement)) {
+                if(statementText.Trim().Length == 0) {
+                    continue;
+                }
+                using(SqlCommand cmd = mConnection.CreateCommand()) {
+                    cmd.CommandText = statementText;
+                    int count = cmd.ExecuteNonQuery();
+                    ret = count < 0 ? ret : Math.Max(ret, 0) + count;
+                }
             }
+            return ret;
         }
         /// <summary>
         /// Executes the given SQL script on the server and replaces any reference of %%%DATABASE_NAME%%% with the given database name.
@@ -599,6 +604,9 @@ WHERE     (name = @name) AND (xtype = 'U')
             } else if(mUsername != null) {
                 builder.UserID = mUsername;
                 builder.Password = mPassword;
+            }
+            if(mConnection != null) {
+                mConnection.Dispose();
             }
             mConnection = new SqlConnection(builder.ToString());
             mConnection.Open();

@@ -55,7 +55,7 @@ namespace TELTATRO.SqlKit
 
             if (sqlSystemID == "MSSQLSERVER")
             {
-                serverName = ".\\MSSQLSERVER";
+                serverName = ".";
             }
             else if (sqlSystemID.StartsWith("MSSQL$"))
             {
@@ -142,7 +142,7 @@ namespace TELTATRO.SqlKit
                 }
             }
 
-            string[] servers = buffer.Split(',');
+            string[] servers = buffer.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string server in servers)
             {
 						if (server.Equals(System.Environment.MachineName, StringComparison.InvariantCultureIgnoreCase) || server.StartsWith(System.Environment.MachineName + "\\"))
@@ -337,7 +337,7 @@ namespace TELTATRO.SqlKit
         {
             string machineName = Environment.MachineName;
 
-            Regex localhostRegex = new Regex(string.Format(@"(\.|{0}(\.[\d\w]+\.?)*|localhost|127\.0\.0\.1)($|\\)", machineName),
+            Regex localhostRegex = new Regex(string.Format(@"^(\.|{0}(\.[\d\w]+\.?)*|localhost|127\.0\.0\.1)($|\\)", machineName),
                                              RegexOptions.IgnoreCase | RegexOptions.Compiled);
             Match regexResult = localhostRegex.Match(serverName);
 
@@ -398,7 +398,7 @@ namespace TELTATRO.SqlKit
 
         private static bool CheckSqlServerAvailable(string edition)
         {
-		if (TELTATRO.CoreKit.GlobalVariables.DisableSQLServerExpress || TELTATRO.CoreKit.GlobalVariables.DisableAllSQLServers)
+		if ((edition == "Express Edition" && TELTATRO.CoreKit.GlobalVariables.DisableSQLServerExpress) || TELTATRO.CoreKit.GlobalVariables.DisableAllSQLServers)
 			{
 				return false;
 			}
@@ -434,7 +434,7 @@ namespace TELTATRO.SqlKit
                             switch (name)
                                 {
                                     case "SKUNAME":
-                                    foundEdition = info["PropertyStrValue"].ToString().Contains(edition);
+                                    foundEdition |= info["PropertyStrValue"].ToString().Contains(edition);
                                     break;
 						  }
                             }
