@@ -605,9 +605,7 @@ WHERE     (name = @name) AND (xtype = 'U')
                 builder.UserID = mUsername;
                 builder.Password = mPassword;
             }
-            if(mConnection != null) {
-                mConnection.Dispose();
-            }
+            Clear();
             mConnection = new SqlConnection(builder.ToString());
             mConnection.Open();
         }
