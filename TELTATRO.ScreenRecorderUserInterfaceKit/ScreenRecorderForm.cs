@@ -56,7 +56,7 @@ namespace TELTATRO.ScreenRecorderUserInterfaceKit
 
 		}
 
-		public bool OnFileDialogOkCommand (CommandContext cc)
+		public bool OnEditStartCaptureCommand (CommandContext cc)
 		{
 			if (cc.InUpdate)
 			{
@@ -110,7 +110,7 @@ namespace TELTATRO.ScreenRecorderUserInterfaceKit
 			}
 			else if (cc.Command is EditStartCaptureCommand)
 			{
-				return OnFileDialogOkCommand(cc);
+				return OnEditStartCaptureCommand(cc);
 			}
 			else if (cc.Command is EditPauseCaptureCommand)
 			{

@@ -387,17 +387,17 @@ namespace TELTATRO.SqlKit
 			}
 
 			int result = 0;
-			using(DbDataAdapter cadapter = CreateAdapter())
+			using(DbDataAdapter adapter = CreateAdapter())
 			{
 				DataTableMapping map = new DataTableMapping();
 				map.SourceTable		= "Table";
 				map.DataSetTable	= dataTable.TableName;
 				lock (mConnection)
 				{
-					cadapter.TableMappings.Add(map);
-					cadapter.InsertCommand				= CreateCommand();
-					cadapter.InsertCommand.Connection	= mConnection;
-					cadapter.InsertCommand.CommandType  = CommandType.Text;
+					adapter.TableMappings.Add(map);
+					adapter.InsertCommand				= CreateCommand();
+					adapter.InsertCommand.Connection	= mConnection;
+					adapter.InsertCommand.CommandType  = CommandType.Text;
 				
 					StringBuilder buffer = new StringBuilder();
 
@@ -416,11 +416,11 @@ namespace TELTATRO.SqlKit
 						}
 						map.ColumnMappings.Add(colname, colname);
 
-						DbParameter par = cadapter.InsertCommand.CreateParameter();
+						DbParameter par = adapter.InsertCommand.CreateParameter();
 						par.ParameterName	= "@p" + colnames.IndexOf(colname);
 						par.SourceColumn	= colname;
 
-						cadapter.InsertCommand.Parameters.Add(par);
+						adapter.InsertCommand.Parameters.Add(par);
 					}
 					buffer.Append(") VALUES (");
 
@@ -439,10 +439,10 @@ namespace TELTATRO.SqlKit
 					}
 					buffer.Append(")");
 
-					cadapter.InsertCommand.CommandText = buffer.ToString();;
+					adapter.InsertCommand.CommandText = buffer.ToString();;
 
 					//  updates...
-					result = cadapter.Update(dataTable);
+					result = adapter.Update(dataTable);
 				}
 			}
 			return result;
@@ -709,9 +709,9 @@ namespace TELTATRO.SqlKit
 
 			lock (Connection)
 			{
-				using(DbCommand cmdJoinSearch = CreateCommand(cmdtext, mConnection))
+				using(DbCommand cmd = CreateCommand(cmdtext, mConnection))
 				{
-					xml = GetSingleAsXmlDocument(cmdJoinSearch, tableName);
+					xml = GetSingleAsXmlDocument(cmd, tableName);
 				}
 			}
 			return xml;
@@ -728,12 +728,12 @@ namespace TELTATRO.SqlKit
 			XmlDocument xml = null;
 			lock (Connection)
 			{
-				using (DbDataAdapter cadapter = CreateAdapter(cmd))
+				using (DbDataAdapter adapter = CreateAdapter(cmd))
 				{
-					DataTable ds = new DataTable(tableName);
-					cadapter.Fill(ds);
+					DataTable table = new DataTable(tableName);
+					adapter.Fill(table);
 
-					xml = XmlDocumentWrapper.LoadSingleFromTable(ds);
+					xml = XmlDocumentWrapper.LoadSingleFromTable(table);
 				}
 			}
 			return xml;
@@ -750,9 +750,9 @@ namespace TELTATRO.SqlKit
 			
 			lock (Connection)
 			{
-				using(DbCommand cmdJoinSearch = CreateCommand(cmdtext, mConnection))
+				using(DbCommand cmd = CreateCommand(cmdtext, mConnection))
 				{
-					xml = GetAsXmlDocument(cmdJoinSearch, tableName);
+					xml = GetAsXmlDocument(cmd, tableName);
 				}
 			}
 			return xml;
@@ -769,12 +769,12 @@ namespace TELTATRO.SqlKit
 			XmlDocument xml = null;
 			lock (Connection)
 			{
-				using (DbDataAdapter cadapter = CreateAdapter(cmd))
+				using (DbDataAdapter adapter = CreateAdapter(cmd))
 				{
-					DataTable ds = new DataTable(tableName);
-					cadapter.Fill(ds);
+					DataTable table = new DataTable(tableName);
+					adapter.Fill(table);
 
-					xml = XmlDocumentWrapper.LoadFromTable(ds);
+					xml = XmlDocumentWrapper.LoadFromTable(table);
 				}
 			}
 			return xml;
@@ -792,9 +792,9 @@ namespace TELTATRO.SqlKit
 			
 			lock (Connection)
 			{
-				using(DbCommand cmdJoinSearch = CreateCommand(cmdtext, mConnection))
+				using(DbCommand cmd = CreateCommand(cmdtext, mConnection))
 				{
-					xml = GetAsXmlDocument(cmdJoinSearch, documentName, rowName);
+					xml = GetAsXmlDocument(cmd, documentName, rowName);
 				}
 			}
 			return xml;
@@ -812,12 +812,12 @@ namespace TELTATRO.SqlKit
 			XmlDocument xml = null;
 			lock (Connection)
 			{
-				using (DbDataAdapter cadapter = CreateAdapter(cmd))
+				using (DbDataAdapter adapter = CreateAdapter(cmd))
 				{
-					DataTable ds = new DataTable(rowName);
-					cadapter.Fill(ds);
+					DataTable table = new DataTable(rowName);
+					adapter.Fill(table);
 
-					xml = XmlDocumentWrapper.LoadFromTable(ds, documentName);
+					xml = XmlDocumentWrapper.LoadFromTable(table, documentName);
 				}
 			}
 			return xml;

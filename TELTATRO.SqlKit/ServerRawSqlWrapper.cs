@@ -244,11 +244,11 @@ WHERE     (database_id = 1) AND (file_id = 1)
 
                 cmd.CommandText = "EXEC sp_databases";
                 using(DbDataReader rdr = cmd.ExecuteReader()) {
-                    bool Hasnext = true;
+                    bool hasNext = true;
                     while(true) {
                         try {
-                            Hasnext = rdr.Read();
-                            if(Hasnext == false) {
+                            hasNext = rdr.Read();
+                            if(hasNext == false) {
                                 break;
                             }
                             ret.AddUnique(rdr.GetString(0));
@@ -525,18 +525,18 @@ WHERE     (name = @name) AND (xtype = 'U')
             DataTable table = instance.GetDataSources();
             foreach(DataRow row in table.Rows) {
                 string serverName = (string)SqlHelpers.GetSafeDBValue(row["ServerName"]);
-                SqlServerLocation rAbsolute = SqlServerLocation.Unknown;
+                SqlServerLocation location = SqlServerLocation.Unknown;
                 string instanceName = (string)SqlHelpers.GetSafeDBValue(row["InstanceName"]);
                 string fullName = serverName;
                 if(instanceName != null) {
                     fullName = fullName + @"\" + instanceName;
                 }
                 if(SqlHelpers.IsLocal(serverName)) {
-                    rAbsolute = SqlServerLocation.Local;
+                    location = SqlServerLocation.Local;
                 } else {
-                    rAbsolute = SqlServerLocation.Network;
+                    location = SqlServerLocation.Network;
                 }
-                SqlServerInfo info = new SqlServerInfo(fullName, rAbsolute);
+                SqlServerInfo info = new SqlServerInfo(fullName, location);
                 if(!ret.Contains(info)) {
                     ret.Add(info);
                 }

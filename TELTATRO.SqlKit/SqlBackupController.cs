@@ -92,7 +92,7 @@ namespace TELTATRO.SqlKit
 			buffer.AppendLine();
 			buffer.AppendFormat("DBCC SHRINKFILE (N'{0}_Log' , 0, TRUNCATEONLY)", dbName.Replace("'", "''"));
 
-			string connectionCode = buffer.ToString();
+			string script = buffer.ToString();
 
 			var builder = new SqlConnectionStringBuilder();
 			builder.DataSource = ServerName;
@@ -105,7 +105,7 @@ namespace TELTATRO.SqlKit
 			using (SqlConnection connection = new SqlConnection(connection_string))
 			{
 				connection.Open();
-				using (SqlCommand cmd = new SqlCommand(connectionCode, connection))
+				using (SqlCommand cmd = new SqlCommand(script, connection))
 				{
 					cmd.ExecuteNonQuery();
 				}
