@@ -156,7 +156,6 @@ namespace TELTATRO.ScreenRecorderUserInterfaceKit
 			r.EnableRenderToolStripBackground = true;
 			mToolstrip.GripStyle = ToolStripGripStyle.Hidden;
 			mToolstrip.Renderer = r;
-            Controls.Add (mToolstrip);
 
 			new EditStartCaptureCommand().AddTo(this, mToolstrip);
 			new EditPauseCaptureCommand().AddTo(this, mToolstrip);
