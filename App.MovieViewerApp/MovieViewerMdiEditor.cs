@@ -39,7 +39,7 @@ namespace App.MovieViewerApp
             TestFolders = new StringList();
             TestFolders.Add("R:\\B3\\Source.Net\\Applications\\App.MovieViewer\\TestFolder");
             TestFolderPattern = "*.test";
-            TestFilePattern = "*.mcmv" + ";" + "*.mcmovie" + ";" + "*.mcmoviesys";
+            TestFilePattern = "*.mcmv;*.mcmovie;*.mcmoviesys";
 
             //Help
             IUrl url = new Url("resources:MovieViewer.mchelpf/Manual.mchelp");
