@@ -69,14 +69,12 @@ namespace TELTATRO.ScreenRecorderKit
 				// gives a remainder of -1 and is kept as is.
 				if (value.Width % 2 == 1)
 				{
-					int w = value.Width;
-					value.Width = ++w;
+					value.Width++;
 				}
 
 				if (value.Height % 2 == 1)
 				{
-					int h = value.Height;
-					value.Height = ++h;
+					value.Height++;
 				}
 
 				this.mRecordArea = value;

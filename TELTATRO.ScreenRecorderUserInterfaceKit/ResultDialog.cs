@@ -49,7 +49,7 @@ public class ResultDialog : Dialog {
 			//
 			// mCancel
 			//
-			this.mCancel.Anchor = ((AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Right));
+			this.mCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			this.mCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.mCancel.Location = new System.Drawing.Point(364, 275);
 			this.mCancel.Margin = new System.Windows.Forms.Padding(3, 3, 3, 1);
@@ -101,7 +101,7 @@ public class ResultDialog : Dialog {
 			//
 			// mUrlField
 			//
-			this.mUrlField.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right));
+			this.mUrlField.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			this.mUrlField.ForeColor = System.Drawing.Color.Gray;
 			this.mUrlField.Location = new System.Drawing.Point(13, 275);
 			this.mUrlField.Name = "mUrlField";

@@ -65,7 +65,7 @@ namespace TELTATRO.SqlKit
 
 		public DatabaseWrapper(XmlDocument doc)
 		{
-			String file = XmlNodeWrapper.GetAttributeString((doc.DocumentElement), "Database", null);
+			String file = XmlNodeWrapper.GetAttributeString(doc.DocumentElement, "Database", null);
 			Url url = new Url(doc.BaseURI);
 			if (file != null)
 			{
@@ -439,7 +439,7 @@ namespace TELTATRO.SqlKit
 					}
 					buffer.Append(")");
 
-					adapter.InsertCommand.CommandText = buffer.ToString();;
+					adapter.InsertCommand.CommandText = buffer.ToString();
 
 					//  updates...
 					result = adapter.Update(dataTable);
@@ -556,7 +556,7 @@ namespace TELTATRO.SqlKit
 					if (!mLoginSecure)
 					{
 						builder.UserID = mUser;
-						builder.Password = mPassword.ToString();
+						builder.Password = mPassword;
 					}
 				}
 				else
@@ -565,8 +565,7 @@ namespace TELTATRO.SqlKit
 					builder.DataSource = SourceUrl.ToFileSystemPath();
 				}
 
-				var connection_string = builder.ToString();
-				return new SqlConnection(connection_string);
+				return new SqlConnection(builder.ToString());
 			}
 
 			var db_builder = new SqlConnectionStringBuilder();
@@ -579,14 +578,12 @@ namespace TELTATRO.SqlKit
 			if (!mLoginSecure)
 			{
 				db_builder.UserID   = mUser;
-				db_builder.Password = mPassword.ToString();
+				db_builder.Password = mPassword;
 			}
 
 			db_builder.ConnectTimeout = mTimeout;
 
-			var db_connection_string = db_builder.ToString();
-
-			return new SqlConnection(db_connection_string);
+			return new SqlConnection(db_builder.ToString());
 		}
 
 		public DbConnection OpenConnection()

@@ -125,7 +125,7 @@ GO
         private bool mIntegratedSecurity = true;
         private string mUsername;
         private string mPassword;
-        private string mServerName = (@".\SQLEXPRESS");
+        private string mServerName = @".\SQLEXPRESS";
         private int mTimeout = 10;
 
         private bool mDisposed = false;
@@ -195,8 +195,7 @@ GO
 
             using(SqlCommand cmd = mConnection.CreateCommand()) {
                 cmd.CommandText = statementText;
-                object ret = cmd.ExecuteScalar();
-                return ret;
+                return cmd.ExecuteScalar();
             }
         }
 
@@ -275,7 +274,7 @@ WHERE     (database_id = 1) AND (file_id = 1)
 
             bool exists = false;
             using(SqlCommand cmd = mConnection.CreateCommand()) {
-                cmd.CommandText = String.Format("SELECT db_id( @name )", name);
+                cmd.CommandText = "SELECT db_id( @name )";
                 SqlParameter p = new SqlParameter("@name", name);
                 cmd.Parameters.Add(p);
 
@@ -303,12 +302,11 @@ WHERE     (database_id = 1) AND (file_id = 1)
             mConnection.ChangeDatabase(databaseName);
 
             using(SqlCommand cmd = mConnection.CreateCommand()) {
-                string template = @"
+                cmd.CommandText = @"
 SELECT     1 AS Expr1
 FROM         sys.sysobjects
 WHERE     (name = @name) AND (xtype = 'U')
 ";
-                cmd.CommandText = String.Format(template, name);
                 SqlParameter p = new SqlParameter("@name", name);
                 cmd.Parameters.Add(p);
 
@@ -355,9 +353,7 @@ WHERE     (name = @name) AND (xtype = 'U')
 
             string script = String.Format(smCheckLoginExistsScript, EscapeLiteral(login));
 
-            object res = ExecuteSqlScalar(script);
-            bool ret = null != res;
-            return ret;
+            return ExecuteSqlScalar(script) != null;
         }
 
         /// <summary>
@@ -387,9 +383,7 @@ WHERE     (name = @name) AND (xtype = 'U')
 
             string script = String.Format(smCheckUserExistsScript, EscapeIdentifier(databaseName), EscapeLiteral(username));
 
-            object res = ExecuteSqlScalar(script);
-            bool ret = null != res;
-            return ret;
+            return ExecuteSqlScalar(script) != null;
         }
 
         /// <summary>
@@ -435,10 +429,8 @@ WHERE     (name = @name) AND (xtype = 'U')
             sb.AppendFormat("ALTER DATABASE [{0}] SET  SINGLE_USER ", EscapeIdentifier(name)); sb.AppendLine();
             sb.AppendFormat("DROP DATABASE [{0}]", EscapeIdentifier(name));
 
-            string sql = sb.ToString();
-
             using(SqlCommand cmd = mConnection.CreateCommand()) {
-                cmd.CommandText = sql; cmd.ExecuteNonQuery();
+                cmd.CommandText = sb.ToString(); cmd.ExecuteNonQuery();
             }
 
             if(name != oldDatabaseName) {
@@ -463,10 +455,8 @@ WHERE     (name = @name) AND (xtype = 'U')
                 sb.AppendFormat(@", @filename{0} = N'{1}'", i++, EscapeLiteral(f));
             }
 
-            string sql = sb.ToString();
-
             using(SqlCommand cmd = mConnection.CreateCommand()) {
-                cmd.CommandText = sql; cmd.ExecuteNonQuery();
+                cmd.CommandText = sb.ToString(); cmd.ExecuteNonQuery();
             }
 
             if(dbName != oldDatabaseName) {
@@ -487,10 +477,8 @@ WHERE     (name = @name) AND (xtype = 'U')
             sb.AppendFormat("ALTER DATABASE [{0}] SET  SINGLE_USER WITH ROLLBACK IMMEDIATE", EscapeIdentifier(name)); sb.AppendLine();
             sb.AppendFormat("EXEC [master].[dbo].sp_detach_db @dbname = N'{0}'", EscapeLiteral(name));
 
-            string sql = sb.ToString();
-
             using(SqlCommand cmd = mConnection.CreateCommand()) {
-                cmd.CommandText = sql; cmd.ExecuteNonQuery();
+                cmd.CommandText = sb.ToString(); cmd.ExecuteNonQuery();
             }
 
             if(name != oldDatabaseName) {
@@ -499,9 +487,7 @@ WHERE     (name = @name) AND (xtype = 'U')
         }
 
         public void DropDatabaseIfExists(string name) {
-            bool exists = CheckDatabaseExists(name);
-
-            if(!exists) {
+            if(!CheckDatabaseExists(name)) {
                 return;
             }
 

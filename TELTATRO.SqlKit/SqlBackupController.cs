@@ -99,10 +99,8 @@ namespace TELTATRO.SqlKit
 			builder.InitialCatalog = DatabaseName;
 			builder.IntegratedSecurity = true;
 
-			var connection_string = builder.ToString();
-
 			// Execute SQL Script...
-			using (SqlConnection connection = new SqlConnection(connection_string))
+			using (SqlConnection connection = new SqlConnection(builder.ToString()))
 			{
 				connection.Open();
 				using (SqlCommand cmd = new SqlCommand(script, connection))

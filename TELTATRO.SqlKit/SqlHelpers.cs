@@ -298,9 +298,7 @@ namespace TELTATRO.SqlKit
                 {
                     cmd.Connection = conn;
                     cmd.CommandText = "SELECT SERVERPROPERTY ('edition')";
-                    object ediOrEmpty = cmd.ExecuteScalar();
-                     
-                    string edition = ediOrEmpty as string;
+                    string edition = cmd.ExecuteScalar() as string;
                     if (edition.Contains("Express Edition"))
                     {
                         isSqlExpress = true;
@@ -494,7 +492,7 @@ namespace TELTATRO.SqlKit
                 {
                     conn.Open();
 
-                    command.Connection = (SqlConnection)conn;
+                    command.Connection = conn;
                     command.CommandType = CommandType.Text;
 
                     StringBuilder commandText = new StringBuilder();
