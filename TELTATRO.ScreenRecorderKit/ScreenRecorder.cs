@@ -4,7 +4,6 @@ namespace TELTATRO.ScreenRecorderKit
 {
 	using System;
 	using System.Drawing;
-	using System.Runtime.InteropServices;
 	using TELTATRO.CoreKit;
 
 	// **************************
@@ -20,7 +19,7 @@ namespace TELTATRO.ScreenRecorderKit
 		Paused = 3,
 		Pausing = 7,
 		Preprocess = 6
-	};
+	}
 
 	public partial class ScreenRecorder : IDisposable
 	{
@@ -253,7 +252,7 @@ namespace TELTATRO.ScreenRecorderKit
 		// *************************
 		// from IDisposable
 		// *************************
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

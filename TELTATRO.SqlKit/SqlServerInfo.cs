@@ -59,7 +59,7 @@ namespace TELTATRO.SqlKit
         /// </summary>
         public int CompareTo(SqlServerInfo other)
         {
-            return ( ServerName.CompareTo(other.ServerName) );
+            return ServerName.CompareTo(other.ServerName);
         }
     }
 }
