@@ -104,9 +104,9 @@ namespace TELTATRO.SqlKit
 		}
 
 
-        public DatabaseWrapper(ExecContext exe, String sname, String dbname)
+        public DatabaseWrapper(ExecContext context, String sname, String dbname)
         {
-            ExecContext = exe;
+            ExecContext = context;
 
             mServerName = sname;
             mDatabaseName = dbname;

@@ -442,8 +442,8 @@ WHERE     (name = @name) AND (xtype = 'U')
         /// Attaches a database from the given files
         /// </summary>
         /// <param name="dbName">Database name</param>
-        /// <param name="sc">The collection of server paths to MDF files</param>
-        public void AttachDatabase(string dbName, IEnumerable<string> sc) {
+        /// <param name="files">The collection of server paths to MDF files</param>
+        public void AttachDatabase(string dbName, IEnumerable<string> files) {
             // http://msdn.microsoft.com/en-us/library/ms179877.aspx
             string oldDatabaseName = mConnection.Database;
             mConnection.ChangeDatabase("master");
@@ -451,7 +451,7 @@ WHERE     (name = @name) AND (xtype = 'U')
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("EXEC [master].[dbo].sp_attach_db @dbname = N'{0}'", EscapeLiteral(dbName));
             int i = 1;
-            foreach(string f in sc) {
+            foreach(string f in files) {
                 sb.AppendFormat(@", @filename{0} = N'{1}'", i++, EscapeLiteral(f));
             }
 
